@@ -1,0 +1,9 @@
+namespace RALNOVIA.M3App.Helpers
+{
+    internal enum CmdErrCode
+    {
+        Failed,
+        Succeed,
+        Error
+    }
+}

@@ -1,0 +1,10 @@
+namespace RALNOVIA.M3App.Models
+{
+    public enum DeviceStatusEnum
+    {
+        UnConnect,
+        ReadOK,
+        ReadNG,
+        Reading
+    }
+}

@@ -1,0 +1,9 @@
+namespace RALNOVIA.M3App.ViewModels
+{
+    internal class TypeDescViewModel : ViewModelBase
+	{
+		public TypeDescViewModel()
+		{
+		}
+	}
+}
