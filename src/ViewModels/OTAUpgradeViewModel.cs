@@ -79,6 +79,7 @@ namespace RALNOVIA.M3App.ViewModels
             LastLoginTime = DateTime.Now;
             IsLogined = true;
             IsEnabledUpgrade = true;
+            LoginTimeOutCheck();
             await Refresh();
         }
 

@@ -43,6 +43,7 @@ namespace RALNOVIA.M3App.ViewModels
 			Global.Instance.LanService.OnChangedEvent += LanOnChanged;
 			Global.Instance.DeviceConnectChangedEvent += SetConnected;
 			Global.Instance.DeviceStatusChanged += Instance_DeviceStatusChanged;
+			SetConnected(Global.Instance.CanSend);
 		}
 
 		private void Instance_DeviceStatusChanged(DeviceStatusEnum status)
