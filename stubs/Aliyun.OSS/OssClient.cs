@@ -68,7 +68,8 @@ namespace Aliyun.OSS
                 // 含分隔符的键折叠为公共前缀（含分隔符本身）
                 var at = string.IsNullOrEmpty(request.Delimiter) ? -1 : key.IndexOf(request.Delimiter, prefix.Length, StringComparison.Ordinal);
                 var entry = at < 0 ? key : key.Substring(0, at + request.Delimiter.Length);
-                if (string.CompareOrdinal(entry, marker) <= 0 || (at >= 0 && listing.CommonPrefixes.Contains(entry)))
+                // 条目按序递增：不大于上一条（或标记）的是已列出的公共前缀
+                if (string.CompareOrdinal(entry, listing.NextMarker ?? marker) <= 0)
                 {
                     continue;
                 }

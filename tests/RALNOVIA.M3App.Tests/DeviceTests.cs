@@ -8,7 +8,7 @@ namespace RALNOVIA.M3App.Tests;
 /// <summary>
 /// 通过 adb 与烧录工具的替代品读写 device 文件夹中的设备
 /// </summary>
-public class DeviceTests
+public class DeviceTests : IDisposable
 {
     private static readonly string Device = Path.Combine(AppContext.BaseDirectory, "device");
     private static readonly string M3Dir = Path.Combine(Device, "storage", "emulated", "0", "M3");
@@ -19,6 +19,8 @@ public class DeviceTests
         TestSupport.AnswerKeys();
         StaticData.DeleteDir(Device);
     }
+
+    public void Dispose() => Directory.Delete(temp, true);
 
     private string TempFile(string name, string text)
     {
