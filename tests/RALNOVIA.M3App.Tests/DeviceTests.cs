@@ -104,4 +104,48 @@ public class DeviceTests : IDisposable
         Assert.Equal("", Global.Instance.DeviceFirmwareVersion);
         Assert.Equal(Const.P0057, viewModel.FWStatusMessage);
     }
+
+    [Fact]
+    public async Task PluggingTheDeviceInReadsItsVersionsAndPullingItOutShowsItUnconnected()
+    {
+        var localConfig = StaticData.FirmwareDir + "\\M3.config";
+        File.WriteAllText(localConfig, "ConfigVersion=3.0\n");
+        Assert.True(Global.Instance.ReadLocalConfigFile());
+        await AdbHelper.Install(TempFile("1.2.3.apk", "apk"));
+        Directory.CreateDirectory(M3Dir);
+        File.WriteAllText(Path.Combine(M3Dir, "M3.config"), "ConfigVersion=3.0\n");
+        var main = new MainViewModel();
+        var update = new UpdateFileViewModel();
+        var usb = Path.Combine(Device, "usb");
+        try
+        {
+            File.WriteAllText(usb, "");
+            Assert.True(await Eventually(() => update.FWStatusMessage == Const.P0004), update.FWStatusMessage);
+            Assert.True(update.UsbIsConnected);
+            Assert.Equal("1.2.3", main.SoftwareVersion);
+            Assert.Equal("3.0", main.FirmwareVersion);
+
+            File.Delete(usb);
+            Assert.True(await Eventually(() => !update.UsbIsConnected), "still connected");
+            Assert.Equal(Const.P0002, update.FWStatusMessage);
+        }
+        finally
+        {
+            File.Delete(usb);
+            File.Delete(localConfig);
+        }
+    }
+
+    /// <summary>
+    /// 至多等待 15 秒，直到条件成立
+    /// </summary>
+    private static async Task<bool> Eventually(Func<bool> condition)
+    {
+        for (var waited = 0; waited < 15000; waited += 100)
+        {
+            if (condition()) return true;
+            await Task.Delay(100);
+        }
+        return condition();
+    }
 }
