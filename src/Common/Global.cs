@@ -231,10 +231,15 @@ namespace RALNOVIA.M3App.Common
                     string[] strs1 = strs[0].Split("=");
 
                     if (strs1.Length > 1)
+                    {
                         this.OnDeviceSoftwareChanged(strs1[1]);
+                        return;
+                    }
                 }
             }
 
+            // 未读到版本时清空“读取中”的提示
+            this.OnDeviceSoftwareChanged("");
         }
 
         private Task ReadDeviceFirmwareVersion()

@@ -90,7 +90,7 @@ public class OssHelper
                 // the end of the stream.
                 var buffer = new byte[1024 * 1024];
                 var read = 0;
-                var fs = File.Open(path, FileMode.Create);//准备将获取的对象数据写入路径为path的文件中。以新创建的形式打开输出目标文件（如果文件存在则删除后重建）。
+                using var fs = File.Open(path, FileMode.Create);//准备将获取的对象数据写入路径为path的文件中。以新创建的形式打开输出目标文件（如果文件存在则删除后重建）。
                 while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     fs.Write(buffer, 0, read);
@@ -216,7 +216,7 @@ public class OssHelper
             {
                 var buffer = new byte[1024 * 1024];
                 var read = 0;
-                var fs = File.Open(path, FileMode.Create);//准备将获取的对象数据写入路径为path的文件中。以新创建的形式打开输出目标文件（如果文件存在则删除后重建）。
+                using var fs = File.Open(path, FileMode.Create);//准备将获取的对象数据写入路径为path的文件中。以新创建的形式打开输出目标文件（如果文件存在则删除后重建）。
                 while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     fs.Write(buffer, 0, read);

@@ -49,7 +49,8 @@ namespace RALNOVIA.M3App.Helpers
                 ProcessStartInfo processStartInfo = new ProcessStartInfo
                 {
                     FileName = "cmd.exe",
-                    Arguments = $"/c {batFilePath}",
+                    // cmd /c 去掉最外层的一对引号，路径仍带引号，含空格或括号时不被拆开
+                    Arguments = $"/c \"\"{batFilePath}\"\"",
                     Verb = "runas",
                     UseShellExecute = true,
                     CreateNoWindow = false

@@ -126,7 +126,11 @@ namespace RALNOVIA.M3App.Helpers
         /// <returns></returns>
         public static bool HasM3UsbDevice()
         {
-            return new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE DeviceID LIKE 'USB%VID_2207&PID_0006%'").Get().Count > 0;
+            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE DeviceID LIKE 'USB%VID_2207&PID_0006%'"))
+            using (var collection = searcher.Get())
+            {
+                return collection.Count > 0;
+            }
         }
     }
 }

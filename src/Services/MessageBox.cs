@@ -8,7 +8,7 @@ namespace RALNOVIA.M3App.Services
 	{
 		public static MessageBoxResult Show(string messageBoxText, string caption = null, MessageBoxButton? button = null, MessageBoxImage? icon = null, Window owner = null)
 		{
-			var window = new MessageWindow(messageBoxText, caption, button, null)
+			var window = new MessageWindow(messageBoxText, caption, button, icon)
 			{
 				Owner = owner ?? Application.Current.MainWindow
 			};

@@ -130,11 +130,12 @@ namespace RALNOVIA.M3App.ViewModels
             }
 
             cts = new CancellationTokenSource();
+            var token = cts.Token;
             Task.Run(async () =>
             {
                 try
                 {
-                    while (!cts.IsCancellationRequested)
+                    while (!token.IsCancellationRequested)
                     {
                         if(DateTime.Now.AddMinutes(-10) > LastLoginTime)
                         {
@@ -149,7 +150,7 @@ namespace RALNOVIA.M3App.ViewModels
                     Serilog.Log.Error(ex.Message);
                     IsLogined = false;
                 }
-            }, cts.Token);
+            }, token);
         }
     }
 }

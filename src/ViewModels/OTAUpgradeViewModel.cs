@@ -75,6 +75,18 @@ namespace RALNOVIA.M3App.ViewModels
         [RelayCommand]
         private async Task Login()
         {
+            if (string.IsNullOrEmpty(Password))
+            {
+                MessageBox.Show(Common.Global.GetLanguageValue(Const.P0009), Common.Global.GetLanguageValue(Const.P0001));
+                return;
+            }
+
+            if (MD5Helper.md5(Password) != "2CC83971CA8AC68546D2B400143CFE4C")
+            {
+                MessageBox.Show(Common.Global.GetLanguageValue(Const.P000A), Common.Global.GetLanguageValue(Const.P0001));
+                return;
+            }
+
             Password = "";
             LastLoginTime = DateTime.Now;
             IsLogined = true;
@@ -100,6 +112,7 @@ namespace RALNOVIA.M3App.ViewModels
             var logPath = Path.Combine(SelectedFileItem.Path, "UpdateLog.txt");
             if (!File.Exists(logPath))
             {
+                UpdateLog = "";
                 return;
             }
             string text = await File.ReadAllTextAsync(logPath);
@@ -183,6 +196,7 @@ namespace RALNOVIA.M3App.ViewModels
             catch (Exception ex)
             {
                 Log.Error(ex.Message);
+                MessageBox.Show(Common.Global.GetLanguageValue(Const.P003D), Common.Global.GetLanguageValue(Const.P0001), MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             finally
             {
@@ -339,6 +353,7 @@ namespace RALNOVIA.M3App.ViewModels
         private async Task LoadOTAFile()
         {
             FileList.Clear();
+            StaticData.CreateDir(StaticData.FirmwareOTADir);
             var dirs = Directory.GetDirectories(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Firmware", "OTA"));
             foreach (var dir in dirs)
             {
@@ -424,11 +439,12 @@ namespace RALNOVIA.M3App.ViewModels
                 cts = null;
             }
             cts = new CancellationTokenSource();
+            var token = cts.Token;
             Task.Run(async () =>
             {
                 try
                 {
-                    while (!cts.IsCancellationRequested)
+                    while (!token.IsCancellationRequested)
                     {
                         if (DateTime.Now.AddMinutes(-10) > LastLoginTime)
                         {
@@ -449,7 +465,7 @@ namespace RALNOVIA.M3App.ViewModels
                     IsUpgradeing = false;
                     IsLogined = false;
                 }
-            }, cts.Token);
+            }, token);
         }
 
         /// <summary>

@@ -77,9 +77,9 @@ namespace RALNOVIA.M3App.ViewModels
 					var txt = File.ReadAllText(filePath);
 					UpdateLog = txt;
 				}
-				catch
+				catch (Exception e)
 				{
-
+					Log.Error(e.Message);
 				}
 			});
 		}
@@ -110,6 +110,7 @@ namespace RALNOVIA.M3App.ViewModels
 					if (!result)
 					{
 						Message = Global.GetLanguageValue(Const.P002F);
+						IsUpdateing = false;
 						return;
 					}
 
@@ -130,6 +131,7 @@ namespace RALNOVIA.M3App.ViewModels
 				{
 					Log.Error(e.Message);
 					Message = Global.GetLanguageValue(Const.P002F);
+					IsUpdateing = false;
 				}
 			});
 		}

@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Interop;
+using System.Windows.Media.Imaging;
 using RALNOVIA.M3App.Common;
 
 namespace RALNOVIA.M3App.Views
@@ -19,6 +21,21 @@ namespace RALNOVIA.M3App.Views
             InitializeComponent();
             Title = caption ?? "";
             MessageText.Text = messageBoxText;
+
+            // 显示对应的系统图标，None时不显示
+            var systemIcon = icon switch
+            {
+                MessageBoxImage.Error => System.Drawing.SystemIcons.Error,
+                MessageBoxImage.Question => System.Drawing.SystemIcons.Question,
+                MessageBoxImage.Warning => System.Drawing.SystemIcons.Warning,
+                MessageBoxImage.Information => System.Drawing.SystemIcons.Information,
+                _ => null
+            };
+            if (systemIcon != null)
+            {
+                IconImage.Source = Imaging.CreateBitmapSourceFromHIcon(systemIcon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                IconImage.Visibility = Visibility.Visible;
+            }
 
             switch (button ?? MessageBoxButton.OK)
             {

@@ -141,17 +141,21 @@ namespace System.Management
     /// <summary>
     /// 查询器：M3 插入时有一个即插即用设备
     /// </summary>
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         public ManagementObjectSearcher(string queryString) { }
 
         public ManagementObjectCollection Get() => new ManagementObjectCollection(M3UsbPort.PluggedIn ? 1 : 0);
+
+        public void Dispose() { }
     }
 
-    public class ManagementObjectCollection
+    public class ManagementObjectCollection : IDisposable
     {
         internal ManagementObjectCollection(int count) => Count = count;
 
         public int Count { get; }
+
+        public void Dispose() { }
     }
 }

@@ -27,8 +27,9 @@ public class OTAUpgradeViewModelTests
         ? Directory.GetFiles(StaticData.FirmwareDir, "*", SearchOption.AllDirectories).Where(f => !f.StartsWith(OTADir + Path.DirectorySeparatorChar))
         : Enumerable.Empty<string>();
 
+    // 登录要代理商密码，测试从登录后执行的刷新开始
     [Fact]
-    public async Task LoginSyncsTheImagesNamedByTheNewConfigAndListsTheVersions()
+    public async Task RefreshSyncsTheImagesNamedByTheNewConfigAndListsTheVersions()
     {
         using var bucket = new TestBucket();
         var config = "# OTA\nConfigVer=2\nV1.1=boot.img,UpdateLog.txt\nV1.2=loader.bin,UpdateLog.txt\n";
@@ -42,9 +43,8 @@ public class OTAUpgradeViewModelTests
         Write(Path.Combine(OTADir, "V1.1", "old.img"), "no longer named");
         var viewModel = new OTAUpgradeViewModel();
 
-        await viewModel.LoginCommand.ExecuteAsync(null);
+        await viewModel.RefreshCommand.ExecuteAsync(null);
 
-        Assert.True(viewModel.IsLogined);
         Assert.False(viewModel.IsCheckFileError);
         Assert.True(viewModel.IsOpenUpgrade);
         Assert.Equal(config, File.ReadAllText(Path.Combine(OTADir, "OTA.config")));
@@ -68,11 +68,10 @@ public class OTAUpgradeViewModelTests
     public async Task AMissingObjectEndsInACheckErrorAndIgnoreListsWhatIsThere()
     {
         using var bucket = new TestBucket();
-        Write(Path.Combine(OTADir, "V1.0", "boot.img"), "kept");
         var viewModel = new OTAUpgradeViewModel();
 
-        // 没有 OTA.config
-        await viewModel.LoginCommand.ExecuteAsync(null);
+        // 没有 OTA.config，也还没有 OTA 文件夹
+        await viewModel.RefreshCommand.ExecuteAsync(null);
 
         Assert.True(viewModel.IsCheckFileError);
         Assert.True(viewModel.IsOpenCheckFile);
@@ -82,6 +81,9 @@ public class OTAUpgradeViewModelTests
 
         Assert.False(viewModel.IsOpenCheckFile);
         Assert.True(viewModel.IsOpenUpgrade);
+        Assert.Empty(viewModel.FileList);
+        Write(Path.Combine(OTADir, "V1.0", "boot.img"), "kept");
+        await viewModel.IgnoreCommand.ExecuteAsync(null);
         Assert.Equal(new[] { "V1.0" }, viewModel.FileList.Select(f => f.Name));
 
         // OTA.config 指定的文件不存在
@@ -102,7 +104,7 @@ public class OTAUpgradeViewModelTests
         bucket.Put("firmware/evil.txt", "outside");
         var viewModel = new OTAUpgradeViewModel();
 
-        await viewModel.LoginCommand.ExecuteAsync(null);
+        await viewModel.RefreshCommand.ExecuteAsync(null);
 
         Assert.True(viewModel.IsCheckFileError);
         Assert.Equal(Const.P0039, viewModel.CheckFileMessage);
