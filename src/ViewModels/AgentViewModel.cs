@@ -38,15 +38,8 @@ namespace RALNOVIA.M3App.ViewModels
         [RelayCommand]
         private void Login()
         {
-            if (string.IsNullOrEmpty(Password))
+            if (!CheckPassword(Password))
             {
-                MessageBox.Show(Global.GetLanguageValue(Const.P0009), Global.GetLanguageValue(Const.P0001));
-                return;
-            }
-
-            if (MD5Helper.md5(Password) != "2CC83971CA8AC68546D2B400143CFE4C")
-            {
-                MessageBox.Show(Global.GetLanguageValue(Const.P000A), Global.GetLanguageValue(Const.P0001));
                 return;
             }
 
@@ -54,6 +47,28 @@ namespace RALNOVIA.M3App.ViewModels
             LastLoginTime = DateTime.Now;
             IsLogined = true;
             LoginTimeOutCheck();
+        }
+
+        /// <summary>
+        /// 检查代理商密码，为空或错误时提示并返回false
+        /// </summary>
+        /// <param name="password"></param>
+        /// <returns></returns>
+        internal static bool CheckPassword(string password)
+        {
+            if (string.IsNullOrEmpty(password))
+            {
+                MessageBox.Show(Global.GetLanguageValue(Const.P0009), Global.GetLanguageValue(Const.P0001));
+                return false;
+            }
+
+            if (MD5Helper.md5(password) != "2CC83971CA8AC68546D2B400143CFE4C")
+            {
+                MessageBox.Show(Global.GetLanguageValue(Const.P000A), Global.GetLanguageValue(Const.P0001));
+                return false;
+            }
+
+            return true;
         }
 
         [RelayCommand]

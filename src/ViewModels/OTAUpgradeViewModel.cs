@@ -75,15 +75,8 @@ namespace RALNOVIA.M3App.ViewModels
         [RelayCommand]
         private async Task Login()
         {
-            if (string.IsNullOrEmpty(Password))
+            if (!AgentViewModel.CheckPassword(Password))
             {
-                MessageBox.Show(Common.Global.GetLanguageValue(Const.P0009), Common.Global.GetLanguageValue(Const.P0001));
-                return;
-            }
-
-            if (MD5Helper.md5(Password) != "2CC83971CA8AC68546D2B400143CFE4C")
-            {
-                MessageBox.Show(Common.Global.GetLanguageValue(Const.P000A), Common.Global.GetLanguageValue(Const.P0001));
                 return;
             }
 
