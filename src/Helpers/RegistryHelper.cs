@@ -18,11 +18,11 @@ namespace RALNOVIA.M3App.Helpers
 
                 foreach (string architecture in new string[] { "x64", "x86" })
                 {
-                    using (RegistryKey hkml = Registry.LocalMachine.OpenSubKey(subDir + architecture))
+                    using (RegistryKey runtimeKey = Registry.LocalMachine.OpenSubKey(subDir + architecture))
                     {
-                        if (hkml != null)
+                        if (runtimeKey != null)
                         {
-                            string versionKeyValue = $"{hkml.GetValue("Version")}";
+                            string versionKeyValue = $"{runtimeKey.GetValue("Version")}";
 
                             if (versionKeyValue.Contains("v14")) return true;
                         }

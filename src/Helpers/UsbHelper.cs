@@ -16,7 +16,7 @@ namespace RALNOVIA.M3App.Helpers
         {
             UsbIsConnected = USB.HasM3UsbDevice();
             usb = new USB();
-            usb.AddUSBEventWatcher(USBInsertEventHandler, USBRemoteEventHandler, new TimeSpan(0, 0, 1));
+            usb.AddUSBEventWatcher(USBInsertEventHandler, USBRemoveEventHandler, new TimeSpan(0, 0, 1));
         }             
 
         private USB usb;
@@ -33,7 +33,7 @@ namespace RALNOVIA.M3App.Helpers
             catch { }
         }
 
-        private void USBRemoteEventHandler(object sender, EventArrivedEventArgs e)
+        private void USBRemoveEventHandler(object sender, EventArrivedEventArgs e)
         {
             try
             {

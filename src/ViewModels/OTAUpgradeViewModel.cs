@@ -44,7 +44,7 @@ namespace RALNOVIA.M3App.ViewModels
         [ObservableProperty]
         private string checkFileMessage;
         [ObservableProperty]
-        private string fileDownloadP;
+        private string fileDownloadProgress;
         [ObservableProperty]
         private bool isOpenUpgrade;
         [ObservableProperty]
@@ -292,7 +292,7 @@ namespace RALNOVIA.M3App.ViewModels
                                 continue;
                             }
                             var ossKey = "firmware/OTA/" + item.Key + "/" + fileName;
-                            if (!OssHelper.DownloadOSSFileProgress(file, ossKey, (msg) => { FileDownloadP = fileName + "=" + msg; }))
+                            if (!OssHelper.DownloadOSSFileProgress(file, ossKey, (msg) => { FileDownloadProgress = fileName + "=" + msg; }))
                             {
                                 CheckFileMessage = Common.Global.GetLanguageValue(Const.P0039) + "，" + Common.Global.GetLanguageValue(Const.P0014) + "，" + ossKey;
                                 return false;
