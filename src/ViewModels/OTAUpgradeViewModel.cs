@@ -347,7 +347,7 @@ namespace RALNOVIA.M3App.ViewModels
         {
             FileList.Clear();
             StaticData.CreateDir(StaticData.FirmwareOTADir);
-            var dirs = Directory.GetDirectories(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Firmware", "OTA"));
+            var dirs = Directory.GetDirectories(StaticData.FirmwareOTADir);
             foreach (var dir in dirs)
             {
                 var fileItem = new FileItem();

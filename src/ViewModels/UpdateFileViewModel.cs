@@ -124,7 +124,7 @@ namespace RALNOVIA.M3App.ViewModels
 				}
 
 				//4、 删除设备端FW文件夹
-				string localPath = Path.Combine(StaticData.FirmwareDir, "FW");
+				string localPath = StaticData.FirmwareFWDir;
 				string devicePath = "FW";
 				var fwDeleted = await AdbHelper.Delete(devicePath);
 				if (fwDeleted.Code != CmdErrCode.Succeed)
