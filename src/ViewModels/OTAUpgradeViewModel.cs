@@ -123,7 +123,7 @@ namespace RALNOVIA.M3App.ViewModels
 
                 if (SelectedFileItem == null)
                 {
-                    MessageBox.Show(Common.Global.GetLanguageValue(Const.P0037), Common.Global.GetLanguageValue(Const.P0001), MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Global.GetLanguageValue(Const.P0037), Global.GetLanguageValue(Const.P0001), MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
                 var dirPath = Path.Combine(StaticData.FirmwareOTADir, SelectedFileItem.Name);
@@ -145,11 +145,11 @@ namespace RALNOVIA.M3App.ViewModels
 
                 if (string.IsNullOrEmpty(binFilePath) && imgFilePathList.Count == 0)
                 {
-                    MessageBox.Show(Common.Global.GetLanguageValue(Const.P0038), Common.Global.GetLanguageValue(Const.P0001), MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Global.GetLanguageValue(Const.P0038), Global.GetLanguageValue(Const.P0001), MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
 
-                if (MessageBox.Show(Common.Global.GetLanguageValue(Const.P0000), Common.Global.GetLanguageValue(Const.P0001), MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                if (MessageBox.Show(Global.GetLanguageValue(Const.P0000), Global.GetLanguageValue(Const.P0001), MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 {
                     return;
                 }
@@ -173,14 +173,14 @@ namespace RALNOVIA.M3App.ViewModels
 
                 if (cmdResult.Code != CmdErrCode.Succeed || cmdResult.Data == null)
                 {
-                    MessageBox.Show(Common.Global.GetLanguageValue(Const.P003B), Common.Global.GetLanguageValue(Const.P0001), MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Global.GetLanguageValue(Const.P003B), Global.GetLanguageValue(Const.P0001), MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
 
                 var state = cmdResult.Data.IndexOf('(');
                 if (state == -1 || Convert.ToInt32(cmdResult.Data.Substring(state + 1, 1)) == 0)
                 {
-                    MessageBox.Show(Common.Global.GetLanguageValue(Const.P003B), Common.Global.GetLanguageValue(Const.P0001), MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(Global.GetLanguageValue(Const.P003B), Global.GetLanguageValue(Const.P0001), MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
 
@@ -189,7 +189,7 @@ namespace RALNOVIA.M3App.ViewModels
             catch (Exception ex)
             {
                 Log.Error(ex.Message);
-                MessageBox.Show(Common.Global.GetLanguageValue(Const.P003D), Common.Global.GetLanguageValue(Const.P0001), MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(Global.GetLanguageValue(Const.P003D), Global.GetLanguageValue(Const.P0001), MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             finally
             {
@@ -249,7 +249,7 @@ namespace RALNOVIA.M3App.ViewModels
             {
                 try
                 {
-                    CheckFileMessage = Common.Global.GetLanguageValue(Const.P000F);
+                    CheckFileMessage = Global.GetLanguageValue(Const.P000F);
 
                     var oldConfigFilePath = Path.Combine(StaticData.FirmwareOTADir, "OTA.config");
                     var newConfigFilePath = Path.Combine(StaticData.TempDownloadDir, "OTA", "OTA.config");
@@ -257,7 +257,7 @@ namespace RALNOVIA.M3App.ViewModels
 
                     if (!OssHelper.DownloadOSSFileProgress(newConfigFilePath, "firmware/OTA/OTA.config", null))
                     {
-                        CheckFileMessage = Common.Global.GetLanguageValue(Const.P0039) + "，" + Common.Global.GetLanguageValue(Const.P003A);
+                        CheckFileMessage = Global.GetLanguageValue(Const.P0039) + "，" + Global.GetLanguageValue(Const.P003A);
                         return false;
                     }
 
@@ -271,19 +271,19 @@ namespace RALNOVIA.M3App.ViewModels
 
                     var fileCount = newConfigFile.FileData.Select(p => p.Value.Count).Sum();
                     var i = 0;
-                    CheckFileMessage = Common.Global.GetLanguageValue(Const.P000F) + "0%";
+                    CheckFileMessage = Global.GetLanguageValue(Const.P000F) + "0%";
                     foreach (var item in newConfigFile.FileData)
                     {
                         var versionDir = Path.Combine(StaticData.FirmwareOTADir, item.Key);
                         foreach (var fileName in item.Value)
                         {
-                            CheckFileMessage = Common.Global.GetLanguageValue(Const.P000F) + (int)(i * 1.0 / fileCount * 1.0 * 100.0) + "%";
+                            CheckFileMessage = Global.GetLanguageValue(Const.P000F) + (int)(i * 1.0 / fileCount * 1.0 * 100.0) + "%";
 
                             var file = Path.Combine(versionDir, fileName);
                             if (!IsInsideDirectory(StaticData.FirmwareOTADir, versionDir) || !IsInsideDirectory(versionDir, file))
                             {
                                 Log.Error("Invalid OTA config entry: " + item.Key + "/" + fileName);
-                                CheckFileMessage = Common.Global.GetLanguageValue(Const.P0039);
+                                CheckFileMessage = Global.GetLanguageValue(Const.P0039);
                                 return false;
                             }
                             if (File.Exists(file))
@@ -294,7 +294,7 @@ namespace RALNOVIA.M3App.ViewModels
                             var ossKey = "firmware/OTA/" + item.Key + "/" + fileName;
                             if (!OssHelper.DownloadOSSFileProgress(file, ossKey, (msg) => { FileDownloadProgress = fileName + "=" + msg; }))
                             {
-                                CheckFileMessage = Common.Global.GetLanguageValue(Const.P0039) + "，" + Common.Global.GetLanguageValue(Const.P0014) + "，" + ossKey;
+                                CheckFileMessage = Global.GetLanguageValue(Const.P0039) + "，" + Global.GetLanguageValue(Const.P0014) + "，" + ossKey;
                                 return false;
                             }
                             i++;
@@ -311,13 +311,13 @@ namespace RALNOVIA.M3App.ViewModels
                             {
                                 if (!imageFileList.Contains(Path.GetFileName(file)))
                                 {
-                                    System.IO.File.Delete(file);
+                                    File.Delete(file);
                                 }
                             }
                         }
                         else
                         {
-                            System.IO.Directory.Delete(imageDir, true);
+                            Directory.Delete(imageDir, true);
                         }
                     }
 
@@ -326,7 +326,7 @@ namespace RALNOVIA.M3App.ViewModels
                 catch (Exception ex)
                 {
                     Log.Error(ex.Message);
-                    CheckFileMessage = Common.Global.GetLanguageValue(Const.P0039);
+                    CheckFileMessage = Global.GetLanguageValue(Const.P0039);
                     return false;
                 }
             });
@@ -369,7 +369,7 @@ namespace RALNOVIA.M3App.ViewModels
             {
                 IsOpenUpgrade = false;
                 IsUpgradeing = true;
-                UpgradeMessage = Common.Global.GetLanguageValue(Const.P003C);
+                UpgradeMessage = Global.GetLanguageValue(Const.P003C);
 
                 var ret = new CmdResult(CmdErrCode.Error, "", "");
 
@@ -380,7 +380,7 @@ namespace RALNOVIA.M3App.ViewModels
 
                     if (ret.Code != CmdErrCode.Succeed)
                     {
-                        UpgradeMessage = Common.Global.GetLanguageValue(Const.P003D);
+                        UpgradeMessage = Global.GetLanguageValue(Const.P003D);
                         IsOpenUpgradeConfirm = true;
                         return;
                     }
@@ -401,20 +401,20 @@ namespace RALNOVIA.M3App.ViewModels
 
                 if (errList.Count > 0)
                 {
-                    UpgradeMessage = Common.Global.GetLanguageValue(Const.P003D);
+                    UpgradeMessage = Global.GetLanguageValue(Const.P003D);
                     return;
                 }
                 else
                 {
                     var reboot = await BurnerTool.ResetDevice();
                     Log.Information(reboot.Data);
-                    UpgradeMessage = Common.Global.GetLanguageValue(Const.P003E);
+                    UpgradeMessage = Global.GetLanguageValue(Const.P003E);
                 }
             }
             catch (Exception ex)
             {
                 Log.Error(ex.Message);
-                UpgradeMessage = Common.Global.GetLanguageValue(Const.P003D);
+                UpgradeMessage = Global.GetLanguageValue(Const.P003D);
             }
             finally
             {
