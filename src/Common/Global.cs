@@ -222,9 +222,7 @@ namespace RALNOVIA.M3App.Common
 
             if (result.Code == CmdErrCode.Succeed)
             {
-                string s = result.Data;
-
-                string[] strs = s?.Split("\r\n");
+                string[] strs = result.Data?.Split("\r\n");
 
                 if (strs != null && strs.Length > 0)
                 {

@@ -29,12 +29,12 @@ namespace RALNOVIA.M3App.Converters
 
         public virtual object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is bool && (bool)value ? True : False;
+            return value is bool b && b ? True : False;
         }
 
         public virtual object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is T && EqualityComparer<T>.Default.Equals((T)value, True);
+            return value is T t && EqualityComparer<T>.Default.Equals(t, True);
         }
     }
 }

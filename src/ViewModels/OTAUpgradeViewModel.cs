@@ -108,8 +108,7 @@ namespace RALNOVIA.M3App.ViewModels
                 UpdateLog = "";
                 return;
             }
-            string text = await File.ReadAllTextAsync(logPath);
-            UpdateLog = text;
+            UpdateLog = await File.ReadAllTextAsync(logPath);
         }
 
 
@@ -277,7 +276,7 @@ namespace RALNOVIA.M3App.ViewModels
                         var versionDir = Path.Combine(StaticData.FirmwareOTADir, item.Key);
                         foreach (var fileName in item.Value)
                         {
-                            CheckFileMessage = Global.GetLanguageValue(Const.P000F) + (int)(i * 1.0 / fileCount * 1.0 * 100.0) + "%";
+                            CheckFileMessage = Global.GetLanguageValue(Const.P000F) + (int)(i * 1.0 / fileCount * 100.0) + "%";
 
                             var file = Path.Combine(versionDir, fileName);
                             if (!IsInsideDirectory(StaticData.FirmwareOTADir, versionDir) || !IsInsideDirectory(versionDir, file))

@@ -30,7 +30,7 @@ namespace RALNOVIA.M3App.ViewModels
 		[ObservableProperty]
 		private string updateTitle;
 
-		private UpdateInfo? updateInfo;
+		private UpdateInfo updateInfo;
 
 		private CancellationTokenSource cts;
 
@@ -50,7 +50,7 @@ namespace RALNOVIA.M3App.ViewModels
 				try
 				{
 					NewVer = "v" + updateInfo.Version;
-					Version? ver = Assembly.GetExecutingAssembly().GetName().Version;
+					Version ver = Assembly.GetExecutingAssembly().GetName().Version;
 					if (ver != null)
 					{
 						OldVer = $"v{ver.Major}.{ver.Minor}.{ver.Build}";
@@ -74,8 +74,7 @@ namespace RALNOVIA.M3App.ViewModels
 
 					if (!fileIsOk) return;
 
-					var txt = File.ReadAllText(filePath);
-					UpdateLog = txt;
+					UpdateLog = File.ReadAllText(filePath);
 				}
 				catch (Exception e)
 				{
